@@ -1,0 +1,7 @@
+namespace Plugin.App.Interfaces {
+    using Resto.Front.Api.Data.Orders;
+
+    public interface IOrderTestingScriptService {
+        void StartTestingScript(IOrder order);
+    }
+}

@@ -1,0 +1,40 @@
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Plugin.Tests {
+    using System;
+    using System.IO;
+    using Autofac;
+    using Plugin.App.Interfaces;
+    using Plugin.App.Models;
+    using Plugin.App.Services.Configs;
+    using Resto.Front.Api;
+    using Xunit;
+
+    /// <summary>
+    /// The front with the plug-in loaded, as the front runs it once the licence is granted.
+    /// </summary>
+    internal sealed class LoadedPlugin : IDisposable {
+        public readonly FrontHost Front = new FrontHost(Directory.CreateTempSubdirectory().FullName);
+        public readonly EntryPoint EntryPoint = new EntryPoint();
+
+        public IContainer Container => Sdk.Wpf.PluginContext.Container;
+
+        public void Dispose() => EntryPoint.Dispose();
+    }
+
+    //---------------------------------------------------------------------------
+
+    public class PluginTests {
+        [Fact]
+        public void StartsWithItsServicesAndDisposesTheContainerOnStop() {
+            var plugin = new LoadedPlugin();
+            var container = plugin.Container;
+            Assert.NotNull(container.Resolve<IOrderStatusService>());
+            Assert.NotNull(container.Resolve<IOrderTestingScriptService>());
+            Assert.IsType<PluginConfig>(container.Resolve<PluginConfigurationService>().Config);
+
+            plugin.Dispose();
+            Assert.Throws<ObjectDisposedException>(() => container.Resolve<IOrderStatusService>());
+        }
+    }
+}
