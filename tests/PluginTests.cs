@@ -3,11 +3,13 @@
 namespace Plugin.Tests {
     using System;
     using System.IO;
+    using System.Threading;
     using Autofac;
     using Plugin.App.Interfaces;
     using Plugin.App.Models;
     using Plugin.App.Services.Configs;
     using Resto.Front.Api;
+    using Resto.Front.Api.Data.Orders;
     using Xunit;
 
     /// <summary>
@@ -20,13 +22,23 @@ namespace Plugin.Tests {
         public IContainer Container => Sdk.Wpf.PluginContext.Container;
 
         public void Dispose() => EntryPoint.Dispose();
+
+        public IOrder Current(IOrder order) => Front.GetOrderById(order.Id);
+
+        public static void WaitUntil(Func<bool> condition, int seconds) {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition()) {
+                Assert.True(DateTime.UtcNow < deadline, "Не дождались за " + seconds + " с.");
+                Thread.Sleep(100);
+            }
+        }
     }
 
     //---------------------------------------------------------------------------
 
     public class PluginTests {
         [Fact]
-        public void StartsWithItsServicesAndDisposesTheContainerOnStop() {
+        public void StartsWithItsServicesAndStopsWithTheContainerAndTheHandler() {
             var plugin = new LoadedPlugin();
             var container = plugin.Container;
             Assert.NotNull(container.Resolve<IOrderStatusService>());
@@ -35,6 +47,9 @@ namespace Plugin.Tests {
 
             plugin.Dispose();
             Assert.Throws<ObjectDisposedException>(() => container.Resolve<IOrderStatusService>());
+            var order = plugin.Front.CreateOrder("%_example_script");
+            Thread.Sleep(2000);
+            Assert.Equal("%_example_script", plugin.Current(order).Comment);
         }
     }
 }

@@ -122,9 +122,9 @@ namespace Plugin.App.Services {
         private void StatusChangeScript(IDeliveryOrder deliveryOrder) {
             _logger.Information("Заказ доставки {Number}:{Id}. Запущен тестовый сценарий с проведением заказа по всем статусам.", deliveryOrder.Number, deliveryOrder.Id);
 
-            // Orders whose service type is DeliveryByClient are skipped, and the command stays in
-            // the comment.
-            if (deliveryOrder.OrderType?.OrderServiceType == OrderServiceTypes.DeliveryByClient) {
+            // Courier deliveries (DeliveryByCourier) are skipped, since this API can't deliver and
+            // close them; the scenario still returns normally, so the command is removed.
+            if (deliveryOrder.OrderType?.OrderServiceType == OrderServiceTypes.DeliveryByCourier) {
                 _logger.Information("Заказ доставки {Number}:{Id}. Для данного заказа выполенние сценария пропускается: заказ доставки курьером в V7 версии API доставить и закрыть не возможно.", deliveryOrder.Number, deliveryOrder.Id);
                 return;
             }
