@@ -18,10 +18,12 @@ namespace Plugin.Tests {
                 var delivery = front.CreateDeliveryOrder("%_example_script", OrderServiceTypes.DeliveryByClient);
                 var noCommand = front.CreateOrder(" Без Команды ");
                 var courier = front.CreateDeliveryOrder("%_status_change_script", OrderServiceTypes.DeliveryByCourier);
+                var last = front.CreateOrder("%_example_script");
 
                 // Orders are handled one at a time, so the last one is done after all the others.
-                LoadedPlugin.WaitUntil(() => plugin.Current(courier).Comment == "", 10);
+                LoadedPlugin.WaitUntil(() => plugin.Current(last).Comment == "", 10);
                 Assert.Equal(OrderStatus.New, plugin.Current(courier).Status);
+                Assert.Equal("%_status_change_script", plugin.Current(courier).Comment);
                 Assert.Equal("позвонить ", plugin.Current(hall).Comment);
                 Assert.Equal("", plugin.Current(delivery).Comment);
                 Assert.Equal(" Без Команды ", plugin.Current(noCommand).Comment);

@@ -123,10 +123,10 @@ namespace Plugin.App.Services {
             _logger.Information("Заказ доставки {Number}:{Id}. Запущен тестовый сценарий с проведением заказа по всем статусам.", deliveryOrder.Number, deliveryOrder.Id);
 
             // Courier deliveries (DeliveryByCourier) are skipped, since this API can't deliver and
-            // close them; the scenario still returns normally, so the command is removed.
+            // close them; the skip throws, so the command stays in the comment.
             if (deliveryOrder.OrderType?.OrderServiceType == OrderServiceTypes.DeliveryByCourier) {
                 _logger.Information("Заказ доставки {Number}:{Id}. Для данного заказа выполенние сценария пропускается: заказ доставки курьером в V7 версии API доставить и закрыть не возможно.", deliveryOrder.Number, deliveryOrder.Id);
-                return;
+                throw new NotSupportedException("Заказ доставки курьером не может быть доставлен и закрыт через API.");
             }
 
             _logger.Information("Заказ доставки {Number}:{Id}. Оправка в готовку.", deliveryOrder.Number, deliveryOrder.Id);
