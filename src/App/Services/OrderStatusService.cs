@@ -93,12 +93,17 @@ namespace Plugin.App.Services {
                     order = order.GetCurrentVersion(operationService);
                     operationService.PrepareDeliveryForSending(_credentials, order, false);
                     // The courier found for the first order is cached under one fixed key and
-                    // reused for all later orders. A null result throws, and because that
-                    // exception is not an EntityAlreadyInUseException it is not retried.
+                    // reused for all later orders. A null result is not kept, so the next delivery
+                    // searches again; it throws, and because that exception is not an
+                    // EntityAlreadyInUseException it is not retried.
                     var courier = _appCache.GetOrAdd(
                         "DefaultCourier",
                         () => FindDeliveryCourier(order, operationService)
-                    ) ?? throw new Exception("Для отправки доставки не был найден курьер.");
+                    );
+                    if (courier is null) {
+                        _appCache.Remove("DefaultCourier");
+                        throw new Exception("Для отправки доставки не был найден курьер.");
+                    }
 
                     order = order.GetCurrentVersion(operationService);
                     // FindDeliveryCourier may already have assigned a courier while probing, so
