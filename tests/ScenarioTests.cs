@@ -24,7 +24,7 @@ namespace Plugin.Tests {
                 LoadedPlugin.WaitUntil(() => plugin.Current(last).Comment == "", 10);
                 Assert.Equal(OrderStatus.New, plugin.Current(courier).Status);
                 Assert.Equal("%_status_change_script", plugin.Current(courier).Comment);
-                Assert.Equal("позвонить ", plugin.Current(hall).Comment);
+                Assert.Equal("Позвонить ", plugin.Current(hall).Comment);
                 Assert.Equal("", plugin.Current(delivery).Comment);
                 Assert.Equal(" Без Команды ", plugin.Current(noCommand).Comment);
             }

@@ -1,6 +1,7 @@
 namespace Plugin.App.Services {
     using System;
     using System.Collections.Generic;
+    using System.Text.RegularExpressions;
     using System.Threading;
     using Plugin.App.Extensions;
     using Plugin.App.Interfaces;
@@ -178,9 +179,9 @@ namespace Plugin.App.Services {
         //---------------------------------------------------------------------------
 
         private void ClearCommand(IOrder order, string command) {
-            // Lowercases the whole remaining comment and removes every occurrence of the command,
-            // not just the first.
-            var newComment = order.Comment.ToLower().Replace(command, string.Empty);
+            // Removes every occurrence of the command in any letter case, not just the first, and
+            // keeps the rest of the comment as written.
+            var newComment = Regex.Replace(order.Comment, Regex.Escape(command), string.Empty, RegexOptions.IgnoreCase);
             if (order is IDeliveryOrder deliveryOrder)
                 _operationService.ChangeDeliveryComment(newComment, deliveryOrder.GetCurrentVersion(_operationService), _credentials);
             else
