@@ -15,8 +15,7 @@ namespace Plugin {
         /// call.
         /// </summary>
         public Dictionary<string, string> GetTags(IComponentContext context) {
-            var config = new Dictionary<string, string>();
-            return config;
+            return new Dictionary<string, string>();
         }
 
         //---------------------------------------------------------------------------

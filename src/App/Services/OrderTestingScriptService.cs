@@ -167,7 +167,6 @@ namespace Plugin.App.Services {
                 foreach (var key in _orderScriptDict.Keys)
                     if (command.Contains(key)) {
                         _logger.Information("Заказ зала {Number}:{Id}. В комментарии {Comment} обнаружена команда: {Command}", order.Number, order.Id, command, key);
-                        command = key;
                         return key;
                     }
                 _logger.Information("Заказ зала {Number}:{Id}. В комментарии {Comment} не обнаружена команда. Список доступных команд для заказа зала: {Commands}", order.Number, order.Id, command, _orderScriptDict.Keys);
