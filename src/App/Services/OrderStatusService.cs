@@ -38,7 +38,7 @@ namespace Plugin.App.Services {
             // to 6 attempts over about 25 s. Other exceptions pass straight through.
             _retryPolicy = Policy.Handle<EntityAlreadyInUseException>().WaitAndRetry(
                 retryCount: 5,
-                sleepDurationProvider: item => TimeSpan.FromSeconds(5),
+                sleepDurationProvider: retryAttempt => TimeSpan.FromSeconds(5),
                 onRetry: (ex, timeSpan, retryNumber, context) => {
                     _logger.Information(
                         messageTemplate: "Не удалось произвести изменение заказа. ErrorType={ErrorType}. ErrorMessage={ErrorMessage}. Waiting {TimeSpan} before retrying. Attempt number {RetryNumber}.",
@@ -145,8 +145,8 @@ namespace Plugin.App.Services {
             _logger.Information("Вызван метод поиска курьера в списке пользователей.");
             // Tries each courier in turn and keeps the first one the API accepts for this order.
             // Because of that, a successful probe also assigns the courier.
-            var usersList = operationService.GetUsers().Where(item => item.Type == UserType.DeliveryCourier);
-            foreach (var user in usersList) {
+            var couriers = operationService.GetUsers().Where(item => item.Type == UserType.DeliveryCourier);
+            foreach (var user in couriers) {
                 try {
                     _logger.Information("Обрабатывается пользователь {Id} с именем {Name}.", user.Id, user.Name);
                     order = order.GetCurrentVersion(operationService);
