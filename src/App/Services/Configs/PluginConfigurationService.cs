@@ -21,8 +21,6 @@ namespace Plugin.App.Services.Configs {
 
         //---------------------------------------------------------------------------
 
-        //---------------------------------------------------------------------------
-
         public PluginConfigurationService(IPluginIntegrationService integrationService, IAppCache appCache, ILogger logger)
             : base(integrationService, appCache, logger) {
         }
